@@ -168,6 +168,12 @@ namespace Snarl5ConfigConverterCmd
         public Dictionary<String, String> CustomSettings = new Dictionary<String, String>();
     }
 
+    public enum ExtensionStartMode
+    {
+        LoadOnStart,
+        DontLoadOnStart
+    }
+
     
 
     // rules
