@@ -4,6 +4,7 @@ EXE = src/Snarl5ConfigConverterCmd/bin/Debug/net48/Snarl5ConfigConverterCmd.exe
 
 .PHONY: build test run
 
+# the soname lets Mono's dlopen of "kernel32" find the preloaded library
 $(KERNEL32): stubs/kernel32/kernel32.c
 	gcc -shared -fPIC -Wl,-soname,libkernel32.so -o $@ $<
 

@@ -29,7 +29,7 @@ static char *convert(const char *to, const char *from, const char *in, size_t le
     return out;
 }
 
-static char *to_utf8(const wchar16 *w)
+static char *toUtf8(const wchar16 *w)
 {
     size_t n = 0;
     if (w == NULL) return NULL;
@@ -179,13 +179,13 @@ static int append(char *buffer, int size, int at, const char *text)
 int GetPrivateProfileStringW(const wchar16 *wsection, const wchar16 *wkey, const wchar16 *wdefault,
                              wchar16 *buffer, int size, const wchar16 *wfile)
 {
-    char *section = to_utf8(wsection), *key = to_utf8(wkey), *file = to_utf8(wfile);
+    char *section = toUtf8(wsection), *key = toUtf8(wkey), *file = toUtf8(wfile);
     char *value = NULL, *text;
     int s, n = 0;
     Lines l;
     load(file, &l);
     s = findSection(&l, section);
-    if (s < 0 || findKey(&l, s, key, &value) < 0) value = to_utf8(wdefault);
+    if (s < 0 || findKey(&l, s, key, &value) < 0) value = toUtf8(wdefault);
     text = convert("UTF-16LE", "UTF-8", value ? value : "", value ? strlen(value) : 0);
     for (const wchar16 *w = (const wchar16 *)text; n < size - 1 && w[n]; n++) buffer[n] = w[n];
     if (size > 0) buffer[n] = 0;
@@ -201,7 +201,7 @@ int GetPrivateProfileStringW(const wchar16 *wsection, const wchar16 *wkey, const
 long WritePrivateProfileStringW(const wchar16 *wsection, const wchar16 *wkey, const wchar16 *wvalue,
                                 const wchar16 *wfile)
 {
-    char *section = to_utf8(wsection), *key = to_utf8(wkey), *value = to_utf8(wvalue), *file = to_utf8(wfile);
+    char *section = toUtf8(wsection), *key = toUtf8(wkey), *value = toUtf8(wvalue), *file = toUtf8(wfile);
     int s, k, ok = 1;
     Lines l;
     load(file, &l);

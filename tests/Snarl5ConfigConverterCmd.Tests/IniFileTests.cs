@@ -19,6 +19,7 @@ namespace Snarl5ConfigConverterCmd.Tests
             ini.Write("enabled", "1", "ev.alert");
 
             Assert.Equal("One", ini.Read("TITLE", "General"));
+            Assert.Equal("h", general.Read("hint"));
             Assert.True(general.KeyExists("hint"));
             Assert.False(ini.KeyExists("hint", "ev.alert"));
             Assert.Equal(new[] { "general", "ev.alert" }, ini.GetSections());
