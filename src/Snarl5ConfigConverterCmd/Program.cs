@@ -94,7 +94,7 @@ namespace Snarl5ConfigConverterCmd
             doRules();
 
             // all done!
-            String outText = JsonConvert.SerializeObject(MasterSettings, Newtonsoft.Json.Formatting.Indented).ToString();
+            String outText = JsonConvert.SerializeObject(MasterSettings, Newtonsoft.Json.Formatting.Indented);
             if (_verboseMode==true)
             {
                 print("\n" + outText + "\n");

@@ -37,7 +37,7 @@ namespace Helpers.IO
         {
             // Resolved to a full path once, because the profile API looks up bare file names in
             // the Windows folder rather than the working folder.
-            _path = new FileInfo(IniPath).FullName.ToString();
+            _path = new FileInfo(IniPath).FullName;
         }
 
         public string Path
@@ -71,7 +71,7 @@ namespace Helpers.IO
             var results = new List<string>();
             // Splitting on null leaves empty entries for the separators and the unused zero tail
             // of the buffer, which are dropped below.
-            String[] tmp = list.ToString().Split(new char[] { '\0' });
+            String[] tmp = list.Split(new char[] { '\0' });
 
             foreach (String entry in tmp)
             {
@@ -95,7 +95,7 @@ namespace Helpers.IO
             var section = Encoding.Default.GetString(returnBuffer);
 
             var results = new Dictionary<string, string>();
-            String[] tmp = section.ToString().Split(new char[] { '\0' });
+            String[] tmp = section.Split(new char[] { '\0' });
 
             int index;
             foreach (String entry in tmp)
