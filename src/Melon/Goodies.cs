@@ -69,7 +69,7 @@ namespace Melon
         {
             // The ushort cast stops a negative low part from sign-extending over the high half;
             // e.g. low -1 and high 1 give 0x0001FFFF.
-            return (int)(ushort)lowPart | (int)(highPart << 16);
+            return (ushort)lowPart | (highPart << 16);
         }
 
         public static string BoolToString(Boolean b)
