@@ -162,9 +162,9 @@ namespace Snarl5ConfigConverterCmd
         public String Guid = "";
         public String Id = "";
         /// <summary>
-        /// 0 is the first enum member; the converter always sets this explicitly.
+        /// The converter always sets this explicitly.
         /// </summary>
-        public ExtensionStartMode StartMode = 0;
+        public ExtensionStartMode StartMode = ExtensionStartMode.LoadOnStart;
         public Dictionary<String, String> CustomSettings = new Dictionary<String, String>();
     }
 
