@@ -65,7 +65,7 @@ namespace Snarl5ConfigConverterCmd
         public Boolean PlaySound = false;
         public Boolean StickyNotifications = false;
         /// <summary>
-        /// The unit of this number is not set anywhere in the shown code.
+        /// The unit of this number is not set anywhere here.
         /// </summary>
         public int DefaultDuration = 10;
         public String Sound = "Beep";
